@@ -71,11 +71,11 @@ namespace Pixel.Queuer
                 AutoResetEvent stop = new AutoResetEvent(false);
                 AutoResetEvent signal = new AutoResetEvent(false);
                 Queue que = new Queue();
-                t.Start();
                 this.m_Thread = t;
                 this.m_StopEvent = stop;
                 this.m_QueEvent = signal;
                 this.m_Queue = que;
+                t.Start();
             }
         }
         /// <summary>
@@ -183,4 +183,12 @@ namespace Pixel.Queuer
             }
         }
     }
+}
+
+namespace zenviFen
+{
+    /// <summary>
+    /// Callback that receives data as a string.
+    /// </summary>
+    public delegate void OnReciveHendler(string data);
 }
