@@ -102,7 +102,7 @@ namespace zenviFen.Tests
         }
 
         [Fact]
-        public void Settings_OK_ReplacesBothTables()
+        public void Settings_ShowSavedRates_AndOKReplacesBothTables()
         {
             string db = TestDb.Create(TARIFFS, "INSERT INTO tblLocal VALUES (0.5, 0, 0.2)");
             zenviFenCharge charge = Open(db);
@@ -112,6 +112,7 @@ namespace zenviFen.Tests
                 DataTable tariffs = (DataTable)((DataGrid)f.Controls.Find("dgTarifi", true)[0]).DataSource;
                 tariffs.Rows[0].Delete();
                 tariffs.Rows.Add("00", 10.0);
+                Assert.Equal(0.2m, ((NumericUpDown)f.Controls.Find("numImpulsPrice", true)[0]).Value);
                 ((NumericUpDown)f.Controls.Find("numLocalPrice", true)[0]).Value = 0.75m;
                 ((CheckBox)f.Controls.Find("chkImpuls", true)[0]).Checked = true;
                 ((NumericUpDown)f.Controls.Find("numImpulsPrice", true)[0]).Value = 0.3m;

@@ -568,7 +568,7 @@ namespace zenviFen.Charge
 		/// </summary>
 		private void menuSettings_Click(object sender, EventArgs e)
 		{
-			frmChargeSettings fChargeSettings = new frmChargeSettings(GetAllTarifi(),GetLocalTarifa(), chargeByImpuls, pricePerImpuls);
+			frmChargeSettings fChargeSettings = new frmChargeSettings(GetAllTarifi(),GetLocalTarifa(), GetChargeByImpuls(), GetPricePerImpuls());
 			
 			if (fChargeSettings.ShowDialog() == DialogResult.OK)
 			{
