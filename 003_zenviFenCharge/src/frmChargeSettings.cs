@@ -50,7 +50,6 @@ namespace zenviFen.Charge
             numImpulsPrice = AddPrice("numImpulsPrice", "Price per pulse:", impulsPrice, 320);
 
             Button btnOK = new Button();
-            btnOK.Name = "btnOK";
             btnOK.Text = "OK";
             btnOK.Location = new Point(250, 360);
             btnOK.Click += new EventHandler(btnOK_Click);

@@ -9,7 +9,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-    public class OleDbConnection : IDisposable
+    public class OleDbConnection
     {
         internal SqliteConnection m_Connection;
 
@@ -40,11 +40,6 @@ namespace System.Data.OleDb
         public OleDbTransaction BeginTransaction()
         {
             return new OleDbTransaction(m_Connection.BeginTransaction());
-        }
-
-        public void Dispose()
-        {
-            m_Connection.Dispose();
         }
     }
 
