@@ -22,29 +22,23 @@ namespace Aladdin.HASP
         Main = 0
     }
 
+    /// <summary>
+    /// A feature to log in to; with no key attached, its number and options change no answer.
+    /// </summary>
     public class HaspFeature
     {
-        private int m_ProgNum;
-        private FeatureOptions m_Options;
-
-        private HaspFeature(int progNum)
-        {
-            m_ProgNum = progNum;
-        }
-
         public static HaspFeature ProgNumDefault
         {
-            get { return new HaspFeature(0); }
+            get { return new HaspFeature(); }
         }
 
         public static HaspFeature FromProgNum(int progNum)
         {
-            return new HaspFeature(progNum);
+            return new HaspFeature();
         }
 
         public void SetOptions(FeatureOptions add, FeatureOptions remove)
         {
-            m_Options = (m_Options | add) & ~remove;
         }
     }
 
@@ -52,11 +46,8 @@ namespace Aladdin.HASP
     {
         public const string UpdateInfo = "<haspformat format=\"updateinfo\"/>";
 
-        private HaspFeature m_Feature;
-
         public Hasp(HaspFeature feature)
         {
-            m_Feature = feature;
         }
 
         public HaspStatus Login(string vendorCode)
