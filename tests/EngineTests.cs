@@ -72,7 +72,6 @@ namespace zenviFen.Tests
                 Record("XX/YY/ZZ", "", "10:20AM", " 102", "01", "070999999", "0:00'05", "1") + "\r\n" +
                 Record("03/16/24", "x", "11:02AM", " 102", "02", "02 3112 233", "0:00'09", "3") + "\r\n"), 2);
 
-            Thread.Sleep(1000);
             Assert.Equal(2, log.Rows.Count);
             Assert.Equal(new object[] { new DateTime(2024, 3, 15), "", "10:15AM", "101", "01", "070123456", "0:01'25", "12" }, log.Rows[0].ItemArray);
             Assert.Equal(new object[] { new DateTime(2024, 3, 16), "*", "11:02AM", "102", "02", "02 3112 233", "0:00'09", "3" }, log.Rows[1].ItemArray);
