@@ -72,6 +72,19 @@ namespace zenviFen.Tests
         }
 
         [Fact]
+        public void Bill_StopsAfterTheMessage_WhenTheBillQueryFails()
+        {
+            string db = TestDb.Create(TARIFFS, Call("070123456", "0:00'10", ""));
+            DataTable log = TestDb.Query(db, "SELECT * FROM tblCentralaLog");
+            TestDb.Query(db, "DROP TABLE tblCentralaLog");
+            zenviFenCharge charge = Open(db);
+
+            TestDb.WhileModal<Form>(() => charge.PrintPreview(log), box => box.Close());
+
+            Assert.Null(Field(charge, "m_SmetkaTable"));
+        }
+
+        [Fact]
         public void Bill_ByPulses_ChargesPulsesTimesPulsePrice()
         {
             string db = TestDb.Create(TARIFFS, "INSERT INTO tblLocal VALUES (0.5, 1, 0.25)", Call("070123456", "0:01'25", "6"));

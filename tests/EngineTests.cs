@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Pixel.Queuer;
 using zenviFen.Config;
 using Xunit;
 
@@ -108,6 +109,33 @@ namespace zenviFen.Tests
         {
             CentralaParser parser = new CentralaParser("Panasonic KXT-308");
             Assert.Null(parser.ParseEx("03/15/24 10:15AM 101"));
+        }
+
+        [Fact]
+        public void Parser_ForAnExchangeNotInParserXml_KeepsTheBuiltInLayout()
+        {
+            CParseObj call = new CentralaParser("Panasonic KX-T308").ParseEx(Record("03/15/24", "", "10:15AM", " 101", "01", "070123456", "0:01'25", "12"));
+            Assert.Equal("070123456", call.DIALNUMBER);
+        }
+
+        [Fact]
+        public void Queuer_StopEndsAHandlerStillRunningAfterItsWait()
+        {
+            ManualResetEvent running = new ManualResetEvent(false);
+            ManualResetEvent ended = new ManualResetEvent(false);
+            CQueuer queuer = new CQueuer(ThreadPriority.Normal, "DB_WRITER_THREAD");
+            queuer.OnQue += delegate
+            {
+                try { running.Set(); Thread.Sleep(5000); }
+                finally { ended.Set(); }
+            };
+            queuer.Start();
+            queuer.AddQue("line");
+            running.WaitOne(2000);
+
+            queuer.Stop();
+
+            Assert.True(ended.WaitOne(1000));
         }
     }
 }

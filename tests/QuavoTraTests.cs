@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using quavoTra;
@@ -78,6 +79,30 @@ namespace zenviFen.Tests
             Assert.True(printer.Page > 2);
             Assert.Equal(new[] { 1 }, printer.BeginTablePages);
             Assert.Equal(log.Rows.Cast<DataRow>().Select(dr => dr["DialNumber"]), printer.PrintedRows);
+        }
+
+        [Fact]
+        public void LogPrinter_WithAMalformedLayoutFile_PrintsWithTheDefaults()
+        {
+            DataTable log = new DataTable();
+            log.Columns.Add("DialNumber", typeof(string));
+            log.Rows.Add("070123456");
+            string layout = Path.Combine(Application.StartupPath, "LogPrinter.xml");
+            string saved = File.ReadAllText(layout);
+            CentralaLogPrinter printer = null;
+            try
+            {
+                File.WriteAllText(layout, "<LogPrinter><Columns Heigth=\"25\"></LogPrinter>");
+                TestDb.WhileModal<Form>(() => printer = new CentralaLogPrinter(log), box => box.Close());
+            }
+            finally
+            {
+                File.WriteAllText(layout, saved);
+            }
+
+            using (Bitmap page = new Bitmap(850, 1200))
+            using (Graphics g = Graphics.FromImage(page))
+                Assert.False(printer.DrawPage(g));
         }
     }
 }

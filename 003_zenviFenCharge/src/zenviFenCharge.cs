@@ -136,6 +136,8 @@ namespace zenviFen.Charge
 			}
 			catch (Exception ex)
 			{
+				// No table is kept from an earlier bill, so Print stops instead of billing its calls again.
+				m_SmetkaTable = null;
 				MessageBox.Show(ex.ToString());
 			}
 		}
@@ -152,6 +154,8 @@ namespace zenviFen.Charge
 			double iznos = 0;
 
 			InitializeDataSet();
+			if (m_SmetkaTable == null)
+				return;
 
 			foreach(DataRow dr in dtCentralaLog.Rows)
 			{
@@ -808,6 +812,7 @@ namespace zenviFen.Charge
 			pointF.Y +=25;
 			rcf = new RectangleF(pointF,new SizeF(layout.Width,20));
 			g.DrawString(m_sBeginTable,m_Font,m_ForeBrush,rcf,stringFormat);
+			stringFormat.Dispose();
 
 			// The cursors move by the whole layout height, whatever was drawn inside it.
 			m_TopLeft.Y += layout.Height;
@@ -826,6 +831,7 @@ namespace zenviFen.Charge
 			// The total is formatted as currency for the current culture.
 			string vkupno = string.Format("Вкупно:{0:}{1:C}","  ",m_Iznos);
 			g.DrawString(vkupno, m_Font, m_ForeBrush, layout, stringFormat);
+			stringFormat.Dispose();
 		}
 
 		public string BeginTableString

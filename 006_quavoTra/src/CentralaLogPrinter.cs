@@ -99,6 +99,7 @@ namespace  quavoTra
             p.Y += 25;
             rs = new RectangleF(p, new SizeF(rect.Width, 20));
             g.DrawString(m_sBeginTable, m_Font, m_ForeBrush, rs, stringFormat);
+            stringFormat.Dispose();
 
             // The block's own drawing height is added to both cursors so the table starts below
             // the header; the fixed 15/25 steps between lines are not checked against that height,

@@ -28,8 +28,8 @@ namespace zenviFen
         }
 
         /// <summary>
-        /// this() loads the XML first, which GetPatternString needs. The built-in pattern is always
-        /// replaced, even when no entry matches.
+        /// this() loads the XML first, which GetPatternString needs. The built-in pattern stays
+        /// when no entry matches or the XML could not be loaded.
         /// </summary>
         public CentralaParser(string centrala)
             : this()
@@ -69,13 +69,13 @@ namespace zenviFen
 
         /// <summary>
         /// GetPatternString returns the parse parameters 
-        /// for the exchange selected by the usr.
+        /// for the exchange selected by the usr, or the current pattern when none is found.
         /// </summary>
         /// <param name="centrala"></param>
         /// <returns></returns>
         protected string GetPatternString(string centrala)
         {
-            string pattern = string.Empty;
+            string pattern = m_Pattern;
 
             if (xmlDoc == null)
             {

@@ -77,9 +77,6 @@ namespace zenviFen
                     m_StopEvent = new AutoResetEvent(false);
                     m_ReadEvent = new AutoResetEvent(false);
                     m_ReadThread.Start();
-                    // Polls the port every 750 ms, with the first tick after 750 ms. The read
-                    // thread checks IsOpen, so ticks that arrive before Open below do nothing.
-                    m_ReadTimer = new System.Threading.Timer(new TimerCallback(this.OnReadTimer), this, 750, 750);
 
 
                     zenviFen.Config.Configuration.CurentConfiguration.ReadServiceConfig();
@@ -118,9 +115,12 @@ namespace zenviFen
                 try
                 {
 
-                    // The parser is built from the configured exchange type. Until it exists,
-                    // InsertRowParser fails inside its catch and drops each line.
+                    // The parser is built from the configured exchange type.
                     m_CentralaParser = new CentralaParser(zenviFen.Config.Configuration.CurentConfiguration.ServiceConfig.Centrala);
+                    // Polls the port every 750 ms, with the first tick after 750 ms. Polling starts
+                    // only now that the port, the database and the parser are ready; what the
+                    // exchange sent before waits in the port.
+                    m_ReadTimer = new System.Threading.Timer(new TimerCallback(this.OnReadTimer), this, 750, 750);
                 }
                 catch (Exception ex)
                 {
@@ -205,7 +205,7 @@ namespace zenviFen
 	                // partial line unless it ends with the two characters backslash and n.
 	                // Example: buffer "A", newline, "B" stores "A" and keeps "B". A following
 	                // chunk "C", newline, makes "BC" stored and an empty piece kept. Empty pieces,
-	                // as from two newlines in a row, are passed on too and fail quietly.
+	                // as from two newlines in a row, are passed on too and fail into the event log.
 	                string[] lines = m_RecivedString.Split('\n');
 	                if(lines.Length == 1)
 	                {
@@ -285,8 +285,8 @@ namespace zenviFen
         {
             try
             {
-                // Any failure, whether in parsing or in the database insert, drops this line
-                // without notice.
+                // Any failure, whether in parsing or in the database insert, drops this line and
+                // writes it with the error to the event log.
                 CParseObj obj = this.m_CentralaParser.ParseEx(line);
                 
                 // obj.Date uses the same MM?DD?YY layout as InsertRow.
@@ -299,9 +299,9 @@ namespace zenviFen
                 m_Database.InsertRow( dt, obj.Ext1, obj.Time, obj.EXT, obj.CO, obj.DIALNUMBER, obj.DURATION, obj.CODE);
               
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Diagnostics.EventLog.WriteEntry(AppDomain.CurrentDomain.FriendlyName, line + Environment.NewLine + ex.ToString(), System.Diagnostics.EventLogEntryType.Error);
             }
 
         }
@@ -357,10 +357,12 @@ namespace zenviFen
 
             private void OnReadTimer(object obj)
             {
-                // A tick can still run after Stop has cleared the event, hence the null check.
-                if (m_ReadEvent != null)
+                // A tick can still run after Stop has cleared the event, hence the null check on a
+                // copy that Stop can't clear in between.
+                AutoResetEvent readEvent = m_ReadEvent;
+                if (readEvent != null)
                 {
-                    m_ReadEvent.Set();
+                    readEvent.Set();
                 }
             }
         #endregion

@@ -79,7 +79,7 @@ namespace Pixel.Queuer
             }
         }
         /// <summary>
-        /// Waits up to 500 ms for the worker to end and suspends it if it is still running. Items
+        /// Waits up to 500 ms for the worker to end and aborts it if it is still running. Items
         /// still queued are discarded. Clearing the fields lets a later Start create a fresh
         /// worker.
         /// </summary>
@@ -94,11 +94,14 @@ namespace Pixel.Queuer
                 this.m_Thread.Join(500);
                 if (this.m_Thread.IsAlive)
                 {
-                    this.m_Thread.Suspend();
+                    this.m_Thread.Abort();
                 }
                 if (this.m_Queue != null)
                 {
-                    this.m_Queue.Clear();
+                    lock (this.m_Queue)
+                    {
+                        this.m_Queue.Clear();
+                    }
                 }
                 this.m_StopEvent = null;
                 this.m_QueEvent = null;
@@ -115,6 +118,7 @@ namespace Pixel.Queuer
                 AutoResetEvent[] evnts = new AutoResetEvent[2];
                 evnts[0] = this.m_StopEvent;
                 evnts[1] = this.m_QueEvent;
+                Queue que = this.m_Queue;
                 while (true)
                 {
                     // WaitAny returns the lowest signalled index, so a pending stop wins over
@@ -127,16 +131,16 @@ namespace Pixel.Queuer
                     bool queIsEmpty = false;
                     // The event is auto-reset, and several AddQue calls can set it before one
                     // wake, so each wake drains the whole queue. Dequeue throws on an empty queue,
-                    // which ends the drain. An exception from an OnQue handler also ends it, and
-                    // any items left wait for the next AddQue.
+                    // which ends the drain. An exception from an OnQue handler drops only its item,
+                    // and the drain goes on while items are left.
                     while (!queIsEmpty)
                     {
                         try
                         {
                             object o;
-                            lock (this.m_Queue)
+                            lock (que)
                             {
-                                o = (object)this.m_Queue.Dequeue();
+                                o = (object)que.Dequeue();
                             }
                             if (OnQue != null)
                             {
@@ -145,7 +149,7 @@ namespace Pixel.Queuer
                         }
                         catch (Exception)
                         {
-                            queIsEmpty = true;
+                            queIsEmpty = que.Count == 0;
                         }
                     }
                 }

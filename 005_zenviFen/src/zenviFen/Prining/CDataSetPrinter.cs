@@ -79,8 +79,8 @@ namespace zenviFen.Prining
         }
 
         /// <summary>
-        /// A missing file shows a message and leaves xmlDoc null, so every getter returns its
-        /// built-in default.
+        /// A missing or unreadable file shows a message and leaves xmlDoc null, so every getter
+        /// returns its built-in default.
         /// </summary>
         protected virtual void ReadXMLDoc()
         {
@@ -98,10 +98,12 @@ namespace zenviFen.Prining
             }
             catch (XmlException ex)
             {
+                this.xmlDoc = null;
                 MessageBox.Show(ex.Message);
             }
             catch (Exception ex)
             {
+                this.xmlDoc = null;
                 MessageBox.Show(ex.Message);
             }
         }
@@ -600,6 +602,7 @@ namespace zenviFen.Prining
                 }
             }
 
+            frm.Dispose();
             // Rows start directly under the header.
             m_cTopLeft.Y += rcTableHeader.Height;
 
@@ -699,6 +702,7 @@ namespace zenviFen.Prining
                 m_cTopLeft.Y += rcRow.Height;
                 
             }
+            frm.Dispose();
 
             //Draw all the vertical lines, for the entire table
             DrawVerticalLines(g);
