@@ -136,7 +136,8 @@ namespace zenviFen.Charge
 			}
 			catch (Exception ex)
 			{
-				// No table is kept from an earlier bill, so Print stops instead of billing its calls again.
+				// No table is kept from an earlier bill, so Print stops instead of billing its calls
+				// again.
 				m_SmetkaTable = null;
 				MessageBox.Show(ex.ToString());
 			}
