@@ -209,11 +209,9 @@ namespace zenviFen.Charge
 			if (!CheckLicense())
 				return;
 			
-			DataTable selectedTable = null;
-
 			// Copying keeps the source columns. Row i of the table is taken when grid row i is
 			// selected.
-			selectedTable = dtCentralaLog.Copy();
+			DataTable selectedTable = dtCentralaLog.Copy();
 			selectedTable.Rows.Clear();
 
 			for(int i=0;i<dtCentralaLog.Rows.Count;i++)
@@ -308,8 +306,8 @@ namespace zenviFen.Charge
 				double sumSec = hrs*3600.0 + mnts*60 + secs;
 				// Ceiling makes a partial unit count in full: 1 s to 10 s is one unit, 11 s is
 				// two.
-				int price10sec = (int)Math.Ceiling(sumSec/10.0);
-				iznos = price10sec * price;
+				int units10sec = (int)Math.Ceiling(sumSec/10.0);
+				iznos = units10sec * price;
 			}
 			catch (Exception)
 			{
@@ -354,7 +352,7 @@ namespace zenviFen.Charge
 						if (!dr.IsDBNull(1))
 							ct.NotContinueWith = dr.GetString(1);
 						if (!dr.IsDBNull(2))
-							ct.Price = (double)dr.GetDouble(2);
+							ct.Price = dr.GetDouble(2);
 
 						tarifi.Add(ct);
 					}
@@ -521,8 +519,8 @@ namespace zenviFen.Charge
 		{
 			m_ChargeMenu = new MenuItem("&Charge");
 
-			MenuItem menuInitialize = new MenuItem("&Print...");
-			menuInitialize.Click +=new EventHandler(menuPrint_Click);
+			MenuItem menuPrint = new MenuItem("&Print...");
+			menuPrint.Click +=new EventHandler(menuPrint_Click);
 			MenuItem menuPrintPreview = new MenuItem("Print Pre&view...");
 			menuPrintPreview.Click +=new EventHandler(menuPrintPreview_Click);
 			MenuItem menuSelectedPrint = new MenuItem("&Print Selected...");
@@ -533,7 +531,7 @@ namespace zenviFen.Charge
 			MenuItem menuSettings = new MenuItem("Settings...");
 			menuSettings.Click +=new EventHandler(menuSettings_Click);
 			
-			m_ChargeMenu.MenuItems.Add(menuInitialize);
+			m_ChargeMenu.MenuItems.Add(menuPrint);
 			m_ChargeMenu.MenuItems.Add(menuPrintPreview);
 			m_ChargeMenu.MenuItems.Add("-");
 			m_ChargeMenu.MenuItems.Add(menuSelectedPrint);
@@ -579,7 +577,7 @@ namespace zenviFen.Charge
 			{
 				// Both tables are cleared and refilled in one transaction, so a failure rolls back
 				// to the previous rates instead of leaving them empty.
-				OleDbTransaction trans = m_DbConnection.BeginTransaction(); ;
+				OleDbTransaction trans = m_DbConnection.BeginTransaction();
 				OleDbCommand cmd = new OleDbCommand();
 
 				try
@@ -608,12 +606,10 @@ namespace zenviFen.Charge
 						cmd.ExecuteNonQuery();
 					}
 
-					bool local = (fChargeSettings.ChagingByImpuls ? true : false);
-
 					cmd.CommandText = "INSERT INTO tblLocal(PricePer10Seconds,ChargeByImpuls,PricePerImpuls) VALUES (?,?,?) ";
 					cmd.Parameters.Clear();
 					cmd.Parameters.AddWithValue("@PricePer10Seconds", fChargeSettings.LocalPrice);
-					cmd.Parameters.AddWithValue("@ChargeByImpuls", local);
+					cmd.Parameters.AddWithValue("@ChargeByImpuls", fChargeSettings.ChagingByImpuls);
 					cmd.Parameters.AddWithValue("@PricePerImpuls", fChargeSettings.ImpulsPrice);
 					cmd.Transaction = trans;
 					cmd.Connection = m_DbConnection;
@@ -717,7 +713,7 @@ namespace zenviFen.Charge
 		/// </summary>
 		protected override string GetCellDatatString(DataRow dr, CColumn columnXML)
 		{
-			if (columnXML.Name == "Default")
+			if (columnXML.Name == CColumn.DEFAULT_COLUMN)
 				return string.Empty;
 
 			string containt = dr[columnXML.Name].ToString();
