@@ -10,7 +10,7 @@ namespace zenviFen.Prining
         public const string DEFAULT_COLUMN = "Default";
 
         public StringAlignment Alignement;
-        public string Name = "Default";
+        public string Name = DEFAULT_COLUMN;
         public string DisplayName = "Default";
         public int Width = 25;
         public string Format = "";

@@ -523,9 +523,6 @@ namespace zenviFen.Prining
         /// </summary>
         public bool DrawPage(Graphics g)
         {
-            
-            bool isNextPage = false;
-
             m_TopLeft = GetTopLeft();
             m_cTopLeft = new PointF(m_TopLeft.X, m_TopLeft.Y);
             
@@ -545,9 +542,7 @@ namespace zenviFen.Prining
             DrawTableHeader(g);
             
             // Draw the table's rows
-            isNextPage = DrawRows(g);
-
-            return isNextPage;
+            return DrawRows(g);
         }
 
        
@@ -570,7 +565,6 @@ namespace zenviFen.Prining
             frm.Alignment = StringAlignment.Center;
             frm.LineAlignment = StringAlignment.Center;
            
-            RectangleF rc = new RectangleF();
             RectangleF rcTableHeader = new RectangleF();
 
             rcTableHeader.X = m_cTopLeft.X;
@@ -578,9 +572,9 @@ namespace zenviFen.Prining
 
             int nCollumnHeigth = GetCollumnsHeigth();
 
-            rcTableHeader.Height = (float)nCollumnHeigth;
+            rcTableHeader.Height = nCollumnHeigth;
             // The shaded header box uses the configured total width, not the columns' widths.
-            rcTableHeader.Width = (float)GetCollumnsWidth();
+            rcTableHeader.Width = GetCollumnsWidth();
 
             g.FillRectangle(m_BackBrush, rcTableHeader);
             g.DrawRectangle(m_LinePen, rcTableHeader.X, rcTableHeader.Y, rcTableHeader.Width, rcTableHeader.Height);
@@ -594,11 +588,11 @@ namespace zenviFen.Prining
                 // named Default is treated the same way.
                 if (column.Name != CColumn.DEFAULT_COLUMN)
                 {
-                    RectangleF rc1 = new RectangleF(x, m_cTopLeft.Y, (float)column.Width, rcTableHeader.Height);
+                    RectangleF rc1 = new RectangleF(x, m_cTopLeft.Y, column.Width, rcTableHeader.Height);
 
                     g.DrawString(column.DisplayName, m_Font, m_ForeBrush, rc1, frm);
 
-                    x += (float)column.Width;
+                    x += column.Width;
                 }
             }
 
@@ -621,7 +615,6 @@ namespace zenviFen.Prining
             frm.Alignment = StringAlignment.Near;
             frm.LineAlignment = StringAlignment.Center;
           
-            int i = m_RowCount;
             RectangleF rcRow = new RectangleF();
             int nRowsHeigth = GetRowsHeigth();
 
@@ -636,7 +629,7 @@ namespace zenviFen.Prining
                 fFootReservedHeigth = m_FooterLayout.Size.Height;
             }
 
-            for (i = m_RowCount; i < m_DataTable.Rows.Count; i++)
+            for (int i = m_RowCount; i < m_DataTable.Rows.Count; i++)
             {
                 //Actual row
                 DataRow dr = m_DataTable.Rows[i];
@@ -647,9 +640,9 @@ namespace zenviFen.Prining
                 //Rectangle row formatting
                 rcRow.X = m_cTopLeft.X;
                 rcRow.Y = m_cTopLeft.Y;
-                rcRow.Height = (float)nRowsHeigth;
+                rcRow.Height = nRowsHeigth;
                 
-                rcRow.Width = (float)GetCollumnsWidth();
+                rcRow.Width = GetCollumnsWidth();
 
 
                 //If the actual row height is out of the page - current row heigth + foot reserved heigth
@@ -673,7 +666,7 @@ namespace zenviFen.Prining
                     if (column.Name != CColumn.DEFAULT_COLUMN)
                     {
                         //Rectangle for current column
-                        RectangleF rc1 = new RectangleF(x, m_cTopLeft.Y, (float)column.Width, (float)nRowsHeigth);
+                        RectangleF rc1 = new RectangleF(x, m_cTopLeft.Y, column.Width, nRowsHeigth);
 
                         string text = GetCellDatatString(dr, column);
 
@@ -685,7 +678,7 @@ namespace zenviFen.Prining
                         g.DrawString(text, m_Font, m_ForeBrush, rc1, frm);
 
                         // Next column X 
-                        x += (float)column.Width;
+                        x += column.Width;
                     }
                 }
 
@@ -743,8 +736,7 @@ namespace zenviFen.Prining
         /// </summary>
         protected virtual string GetCellDatatString(DataRow dr, CColumn columnXML)
         {
-            string text = dr[columnXML.Name].ToString();
-            return text;
+            return dr[columnXML.Name].ToString();
         }
 
         /// <summary>
@@ -753,9 +745,8 @@ namespace zenviFen.Prining
         /// </summary>
         protected void DrawVerticalLines(Graphics g)
         {
-            PointF tableTopLeft = m_TopLeft;
-            float x = tableTopLeft.X;
-            float y = tableTopLeft.Y;
+            float x = m_TopLeft.X;
+            float y = m_TopLeft.Y;
             float cY = m_cTopLeft.Y;
 
             g.DrawLine(m_LinePen, x, y, x, cY);
@@ -765,7 +756,7 @@ namespace zenviFen.Prining
                 CColumn column = FindColumn(columnName);
                 if (column.Name != CColumn.DEFAULT_COLUMN)
                 {
-                    x += (float)column.Width;
+                    x += column.Width;
                     g.DrawLine(m_LinePen, x, y, x, cY);
                 }
             }
