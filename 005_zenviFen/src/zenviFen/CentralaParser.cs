@@ -144,14 +144,14 @@ namespace zenviFen
                 return;
             }
 
-            string Date = match.Groups["DATE"].Value.ToString();
-            string Ext1 = match.Groups["Ext1"].Value.ToString();
-            string Time = match.Groups["TIME"].Value.ToString();
-            string EXT = match.Groups["EXT"].Value.ToString();
-            string CO = match.Groups["CO"].Value.ToString();
-            string DIALNUMBER = match.Groups["DIALNUMBER"].Value.ToString();
-            string DURATION = match.Groups["DURATION"].Value.ToString();
-            string CODE = match.Groups["CODE"].Value.ToString();
+            string Date = match.Groups["DATE"].Value;
+            string Ext1 = match.Groups["Ext1"].Value;
+            string Time = match.Groups["TIME"].Value;
+            string EXT = match.Groups["EXT"].Value;
+            string CO = match.Groups["CO"].Value;
+            string DIALNUMBER = match.Groups["DIALNUMBER"].Value;
+            string DURATION = match.Groups["DURATION"].Value;
+            string CODE = match.Groups["CODE"].Value;
         }
 
         /// <summary>

@@ -179,9 +179,7 @@ namespace zenviFen
                     // Only received-character events carry data; other event bits are ignored.
                     if (((int)Mask & (int)Rs232.EventMasks.EV_RXCHAR) > 0)
                     {
-                            string str = source.InputStreamString;
-
-                            m_Qeuer.AddQue(str);
+                            m_Qeuer.AddQue(source.InputStreamString);
                     }
                 }
                 catch (Exception ex)
@@ -198,8 +196,7 @@ namespace zenviFen
             {
                 try
                 {
-                    string s = args.Que as string;
-                    m_RecivedString += s;
+                    m_RecivedString += args.Que as string;
 	
 	                // Every piece before the last is a complete line. The last piece is kept as a
 	                // partial line unless it ends with the two characters backslash and n.
@@ -250,13 +247,12 @@ namespace zenviFen
             /// </summary>
             public void InsertRow(string line)
             {
-                string date = string.Empty;
-                string ext = string.Empty;
+                string ext1 = string.Empty;
                 string time = string.Empty;
-                string cost = string.Empty;
-                string called = string.Empty;
+                string ext = string.Empty;
+                string co = string.Empty;
                 string dial_no = string.Empty;
-                string call_cost = string.Empty;
+                string duration = string.Empty;
                 string code = string.Empty;
                 try
                 {
@@ -266,14 +262,14 @@ namespace zenviFen
                     // A two-digit year becomes 20YY, so "03/15/24" gives 15 March 2024. The
                     // separator characters are not checked.
                     DateTime dt = new DateTime(2000 + year, month, day);
-                    ext = line.Substring(9, 1).Trim();
+                    ext1 = line.Substring(9, 1).Trim();
                     time = line.Substring(10, 7).Trim();
-                    cost = line.Substring(18, 3).Trim();
-                    called = line.Substring(21, 4).Trim();
+                    ext = line.Substring(18, 3).Trim();
+                    co = line.Substring(21, 4).Trim();
                     dial_no = line.Substring(26, 37).Trim();
-                    call_cost = line.Substring(63, 9).Trim();
+                    duration = line.Substring(63, 9).Trim();
                     code = line.Substring(74, 4).Trim();
-                    m_Database.InsertRow(dt, ext, time, cost, called, dial_no, call_cost, code);
+                    m_Database.InsertRow(dt, ext1, time, ext, co, dial_no, duration, code);
                 }
                 catch (Exception)
                 {
@@ -316,8 +312,8 @@ namespace zenviFen
                 while (true)
                 {
                     // Stop sits at index 0 and takes priority over a pending read tick.
-                    int etg = WaitHandle.WaitAny(evnts);
-                    if (etg == 0)
+                    int signalled = WaitHandle.WaitAny(evnts);
+                    if (signalled == 0)
                     {
                         break;
                     }
@@ -334,8 +330,7 @@ namespace zenviFen
                             if (nLen > 0)
                             {
                                 m_RS232.Read(nLen);
-                                string str = m_RS232.InputStreamString;
-                                m_Qeuer.AddQue(str);
+                                m_Qeuer.AddQue(m_RS232.InputStreamString);
                             }
                             else if (zenviFen.Config.Configuration.CurentConfiguration.ServiceConfig.SendDTR)
                             {

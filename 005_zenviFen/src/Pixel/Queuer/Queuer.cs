@@ -140,7 +140,7 @@ namespace Pixel.Queuer
                             object o;
                             lock (que)
                             {
-                                o = (object)que.Dequeue();
+                                o = que.Dequeue();
                             }
                             if (OnQue != null)
                             {
