@@ -116,13 +116,7 @@ namespace zenviFen.Config
         /// </summary>
         public object Clone()
         {
-            // This instance is replaced on the next line, so its constructor only sets a path that
-            // is then discarded.
-            ClinetConfig c1 = new ClinetConfig();
-
-            c1 = (ClinetConfig)this.MemberwiseClone();
-
-            return c1;
+            return this.MemberwiseClone();
         }
     }
 }

@@ -80,12 +80,9 @@ namespace zenviFen.Config
         }
         public object Clone()
         {
-            ServiceConfig result = new ServiceConfig();
             // MemberwiseClone copies every field, so the clone shares nothing mutable: all fields
-            // are ints, a bool or immutable strings. The instance built on the line above is
-            // discarded.
-            result = (ServiceConfig)this.MemberwiseClone();
-            return result;
+            // are ints, a bool or immutable strings.
+            return this.MemberwiseClone();
         }
     }
 }
